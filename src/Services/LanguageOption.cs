@@ -1,0 +1,3 @@
+namespace SyroNex.Services;
+
+public record LanguageOption(string Code, string Name);
