@@ -26,5 +26,8 @@ public class Playlist
 
     public bool IsDefault { get; set; }
 
-    public string TypeText => Type == "m3u" ? "M3U" : "Xtream Codes";
+    /// <summary>
+    /// The line the playlist list shows under the name, e.g. "Xtream Codes · Default".
+    /// </summary>
+    public string Description => (Type == "m3u" ? "M3U" : "Xtream Codes") + (IsDefault ? " · Default" : "");
 }

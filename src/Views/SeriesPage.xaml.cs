@@ -4,7 +4,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.Extensions.DependencyInjection;
 using SyroNex.Services;
 using SyroNex.Models;
-using SyroNex.Styles;
 using SyroNex.ViewModels;
 using Microsoft.UI.Xaml.Input;
 
