@@ -86,7 +86,7 @@ public static class TestDriver
         var script = Environment.GetEnvironmentVariable("FENDEVEL_TEST_SCRIPT")!;
         // An empty FENDEVEL_TEST_OUT counts as set. Only a missing variable falls back to the
         // script's folder, and a bare file name falls back to the working directory.
-        _out = Environment.GetEnvironmentVariable("FENDEVEL_TEST_OUT") ?? Path.GetDirectoryName(script) ?? ".";
+        _out = Environment.GetEnvironmentVariable("FENDEVEL_TEST_OUT") ?? Path.GetDirectoryName(Path.GetFullPath(script)) ?? ".";
         Directory.CreateDirectory(_out);
         var queue = App.MainWindow.DispatcherQueue;
 
