@@ -46,7 +46,8 @@ public class PlaylistService
     }
 
     /// <summary>
-    /// Removes the playlist with its favourites and watched states.
+    /// Removes the playlist with its favourites and watched states; the first playlist left becomes
+    /// default when none is marked any more.
     /// </summary>
     public async Task DeletePlaylistAsync(int id)
     {
@@ -56,6 +57,8 @@ public class PlaylistService
         await db.WatchedMovies.Where(w => w.PlaylistId == id).ExecuteDeleteAsync();
         await db.WatchedEpisodes.Where(w => w.PlaylistId == id).ExecuteDeleteAsync();
         await db.Playlists.Where(p => p.Id == id).ExecuteDeleteAsync();
+        if (!await db.Playlists.AnyAsync(p => p.IsDefault))
+            await db.Playlists.OrderBy(p => p.Id).Take(1).ExecuteUpdateAsync(s => s.SetProperty(p => p.IsDefault, true));
     }
 
     public async Task SetDefaultPlaylistAsync(int id)

@@ -23,6 +23,7 @@ public sealed class LocalStateTests : IDisposable
         await service.DeletePlaylistAsync(first.Id);
 
         Assert.Equal(second.Id, (await service.GetDefaultPlaylistAsync())!.Id);
+        Assert.True(Assert.Single(await service.GetAllPlaylistsAsync()).IsDefault);
         await service.DeletePlaylistAsync(second.Id);
         Assert.Null(await service.GetDefaultPlaylistAsync());
     }
