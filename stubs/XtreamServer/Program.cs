@@ -1,6 +1,7 @@
 // Stand-in for the user's IPTV provider (an Xtream Codes panel), which cannot be had here.
 // It serves player_api.php and get.php?type=m3u_plus from catalogue.json, working out each answer
-// from that file per request (credentials, category filters, look-ups by id).
+// from that file per request (credentials, category filters, look-ups by id). /channels.m3u answers
+// the same channel list without credentials in its address, so it can be added as a plain M3U playlist.
 // Start: dotnet run --project stubs/XtreamServer -- --urls http://127.0.0.1:8080
 using System.Globalization;
 using System.Text;
@@ -54,10 +55,8 @@ public static class StubServer
             };
         });
 
-        app.MapGet("/get.php", (HttpRequest req) =>
+        IResult Channels(HttpRequest req)
         {
-            if (!SignedIn(req))
-                return Results.StatusCode(StatusCodes.Status401Unauthorized);
             var baseUrl = $"{req.Scheme}://{req.Host}";
             var groups = catalogue["live_categories"]!.AsArray()
                 .ToDictionary(c => (string)c!["category_id"]!, c => (string)c!["category_name"]!);
@@ -67,10 +66,14 @@ public static class StubServer
                 var id = Text(s!["stream_id"]);
                 m3u.Append($"#EXTINF:-1 tvg-id=\"\" tvg-name=\"{s["name"]}\" tvg-logo=\"{s["stream_icon"]}\" ")
                    .Append($"group-title=\"{groups.GetValueOrDefault(Text(s["category_id"]))}\",{s["name"]}\n")
-                   .Append($"{baseUrl}/live/{req.Query["username"]}/{req.Query["password"]}/{id}.ts\n");
+                   .Append($"{baseUrl}/live/{account["username"]}/{account["password"]}/{id}.ts\n");
             }
             return Results.Text(m3u.ToString(), "audio/x-mpegurl");
-        });
+        }
+
+        app.MapGet("/get.php", (HttpRequest req) =>
+            SignedIn(req) ? Channels(req) : Results.StatusCode(StatusCodes.Status401Unauthorized));
+        app.MapGet("/channels.m3u", (HttpRequest req) => Channels(req));
 
         return app;
     }

@@ -29,7 +29,7 @@ public class ProviderTests : IClassFixture<StubServerFixture>
         var categories = await _stub.Api.GetLiveCategoriesAsync(_stub.Url, StubServerFixture.User, StubServerFixture.Pass);
         var streams = await _stub.Api.GetLiveStreamsAsync(_stub.Url, StubServerFixture.User, StubServerFixture.Pass);
         var m3u = await new M3uService(new HttpClient())
-            .LoadChannelsAsync($"{_stub.Url}/get.php?username=demo&password=demo123&type=m3u_plus");
+            .LoadChannelsAsync($"{_stub.Url}/channels.m3u");
 
         Assert.Equal(3, categories.Count);
         Assert.Equal(new[] { 101, 102, 103, 104, 105 }, streams.Select(s => s.StreamId));
