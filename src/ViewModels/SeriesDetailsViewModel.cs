@@ -161,12 +161,9 @@ namespace SyroNex.ViewModels
                     }
                 }
 
-                if (Seasons.Count > 0)
-                {
-                    // Setting the selection fills Episodes through OnSelectedSeasonChanged; with
-                    // no seasons, Episodes keeps whatever it held before.
-                    SelectedSeason = Seasons[0];
-                }
+                // Setting the selection fills Episodes through OnSelectedSeasonChanged; with no
+                // seasons it clears the previous series' season and episodes.
+                SelectedSeason = Seasons.Count > 0 ? Seasons[0] : null;
             }
             catch (Exception ex)
             {
