@@ -74,11 +74,11 @@ public sealed partial class SeriesDetailsPage : Page
         GenreText.Text = series.Genre ?? "";
         PlotText.Text = series.Plot ?? "No description available.";
 
-        if (!string.IsNullOrEmpty(series.Cover))
+        // Only an absolute URI is handed to BitmapImage; a blank or relative cover leaves the
+        // poster empty.
+        if (!string.IsNullOrEmpty(series.Cover) && Uri.TryCreate(series.Cover, UriKind.Absolute, out var coverUri))
         {
-            // A Cover that is not an absolute URI makes the Uri constructor throw; when called
-            // from Page_Loaded that lands in the catch and replaces the page with the error text.
-            PosterImage.Source = new BitmapImage(new Uri(series.Cover));
+            PosterImage.Source = new BitmapImage(coverUri);
         }
 
         SeasonCombo.ItemsSource = _viewModel.Seasons;
