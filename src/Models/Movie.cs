@@ -32,7 +32,7 @@ public partial class Movie : ObservableObject
     private bool _isFavorite;
 
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(WatchedMenuText), nameof(PosterOpacity))]
+    [NotifyPropertyChangedFor(nameof(WatchedMenuText), nameof(PosterOpacity), nameof(HasProgress))]
     private bool _isWatched;
 
     /// <summary>
