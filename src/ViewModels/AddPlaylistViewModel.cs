@@ -118,8 +118,8 @@ public partial class AddPlaylistViewModel : ObservableObject
             var port = uri.Port;
 
             string baseUrl = scheme + "://" + host;
-            // Ports 80 and 443 are left out whatever the scheme.
-            if (port > 0 && port != 80 && port != 443)
+            // Only the scheme's own default port is left out.
+            if (!uri.IsDefaultPort)
                 baseUrl += $":{port}";
 
             // Pattern 1: Xtream Codes query string — ?username=X&password=Y
