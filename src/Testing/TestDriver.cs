@@ -84,9 +84,10 @@ public static class TestDriver
     {
         if (!IsActive) return;
         var script = Environment.GetEnvironmentVariable("FENDEVEL_TEST_SCRIPT")!;
-        // An empty FENDEVEL_TEST_OUT counts as set. Only a missing variable falls back to the
-        // script's folder, and a bare file name falls back to the working directory.
-        _out = Environment.GetEnvironmentVariable("FENDEVEL_TEST_OUT") ?? Path.GetDirectoryName(Path.GetFullPath(script)) ?? ".";
+        // A missing or empty FENDEVEL_TEST_OUT falls back to the script's folder, and a bare file
+        // name falls back to the working directory.
+        var outDir = Environment.GetEnvironmentVariable("FENDEVEL_TEST_OUT");
+        _out = string.IsNullOrEmpty(outDir) ? Path.GetDirectoryName(Path.GetFullPath(script)) ?? "." : outDir;
         Directory.CreateDirectory(_out);
         var queue = App.MainWindow.DispatcherQueue;
 
