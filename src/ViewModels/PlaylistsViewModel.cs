@@ -32,6 +32,7 @@ public partial class PlaylistsViewModel : ObservableObject
     private async Task LoadPlaylistsAsync()
     {
         IsLoading = true;
+        ErrorMessage = null;
         try
         {
             var playlists = await _playlistService.GetAllPlaylistsAsync();
@@ -42,7 +43,6 @@ public partial class PlaylistsViewModel : ObservableObject
         }
         catch (Exception ex)
         {
-            // ErrorMessage is never reset, so a later successful load still shows the old message.
             ErrorMessage = $"Failed to load playlists: {ex.Message}";
         }
         finally
