@@ -32,10 +32,7 @@ public static class ItemMenu
             var item = new MenuFlyoutItem { Text = text };
             if (!string.IsNullOrEmpty(glyph))
                 item.Icon = new FontIcon { Glyph = glyph };
-            // Copying the deconstructed action into a local gives each handler its own reference
-            // to capture.
-            var captured = run;
-            item.Click += (_, _) => captured();
+            item.Click += (_, _) => run();
             flyout.Items.Add(item);
         }
 
