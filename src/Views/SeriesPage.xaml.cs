@@ -158,12 +158,10 @@ namespace SyroNex.Views
             // Marks the right-tap as handled so only this item's menu opens.
             e.Handled = true;
 
-            ItemMenu.Show(element, e, new[]
-            {
-                ("Details", "\uE946", (Action)(() => _viewModel.OpenSeriesDetailsCommand.Execute(series))),
-                (series.FavoriteMenuText, series.IsFavorite ? "\uE8D9" : "\uEB51", (Action)(async () => await _viewModel.ToggleFavoriteCommand.ExecuteAsync(series))),
-                (series.WatchedMenuText, series.IsWatched ? "\uE7B3" : "\uE73E", (Action)(async () => await _viewModel.ToggleWatchedCommand.ExecuteAsync(series))),
-            });
+            ItemMenu.Show(element, e,
+                ("Details", "\uE946", () => _viewModel.OpenSeriesDetailsCommand.Execute(series)),
+                (series.FavoriteMenuText, series.IsFavorite ? "\uE8D9" : "\uEB51", async () => await _viewModel.ToggleFavoriteCommand.ExecuteAsync(series)),
+                (series.WatchedMenuText, series.IsWatched ? "\uE7B3" : "\uE73E", async () => await _viewModel.ToggleWatchedCommand.ExecuteAsync(series)));
         }
     }
 }
