@@ -117,21 +117,21 @@ public sealed partial class VodPage : Page
         nav.NavigateTo(typeof(PlaylistsPage), _viewModel.ErrorMessage);
     }
 
-        private void SearchBox_TextChanged(object sender, Microsoft.UI.Xaml.Controls.TextChangedEventArgs e)
+    private void SearchBox_TextChanged(object sender, TextChangedEventArgs e)
     {
         // Debounce: each keystroke restarts a 300 ms timer, so typing "abc" quickly runs one
         // search after the last key.
         if (_searchTimer == null)
         {
-            _searchTimer = new Microsoft.UI.Xaml.DispatcherTimer { Interval = TimeSpan.FromMilliseconds(300) };
+            _searchTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(300) };
             _searchTimer.Tick += (s, a) =>
             {
                 _searchTimer!.Stop();
                 _viewModel.SearchQuery = SearchBox.Text;
             };
         }
-        _searchTimer!.Stop();
-        _searchTimer!.Start();
+        _searchTimer.Stop();
+        _searchTimer.Start();
     }
 
     private void CategoriesList_SelectionChanged(object sender, SelectionChangedEventArgs e)
