@@ -11,13 +11,13 @@ namespace SyroNex.Views
 {
     public sealed partial class SeriesPage : Page
     {
+        private readonly SeriesViewModel _viewModel;
         /// <summary>
         /// Loaded can fire again when the page is shown again, so this flag keeps the
         /// PropertyChanged handler below from being attached more than once.
         /// </summary>
-        private readonly SeriesViewModel _viewModel;
         private bool _countSubscribed;
-        private DispatcherTimer _searchTimer;
+        private DispatcherTimer? _searchTimer;
 
         public SeriesPage()
         {
