@@ -113,14 +113,11 @@ public partial class AddPlaylistViewModel : ObservableObject
         {
             // A relative or malformed URL throws here and ends in the catch, returning false.
             var uri = new Uri(url.Trim());
-            var scheme = uri.Scheme;
-            var host = uri.Host;
-            var port = uri.Port;
 
-            string baseUrl = scheme + "://" + host;
+            string baseUrl = uri.Scheme + "://" + uri.Host;
             // Only the scheme's own default port is left out.
             if (!uri.IsDefaultPort)
-                baseUrl += $":{port}";
+                baseUrl += $":{uri.Port}";
 
             // Pattern 1: Xtream Codes query string — ?username=X&password=Y
             if (!string.IsNullOrEmpty(uri.Query))
